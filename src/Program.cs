@@ -35,19 +35,19 @@ namespace PdfToImage
                 {
                     foreach (var arg in args)
                     {
-                        // Each value is taken as the text between the first and second '=', so a
-                        // path containing '=' is cut short, and an option given with no '=' throws
+                        // Each value is taken as all the text after the first '=', so a path
+                        // may contain '='; an option given with no '=' throws
                         // on index 1.
                         switch (arg.Split('=')[0])
                         {
                             case "-input":
-                                input = arg.Split('=')[1];
+                                input = arg.Split('=', 2)[1];
                                 break;
                             case "-output":
-                                output = arg.Split('=')[1];
+                                output = arg.Split('=', 2)[1];
                                 break;
                             case "-format":
-                                format = arg.Split('=')[1];
+                                format = arg.Split('=', 2)[1];
                                 break;
                         }
                     }
@@ -61,11 +61,11 @@ namespace PdfToImage
 
                     if (string.IsNullOrEmpty(output))
                     {
-                        output = Directory.GetCurrentDirectory() + "\\img";
+                        output = Path.Combine(Directory.GetCurrentDirectory(), "img");
                     }
 
                     if (!Path.IsPathRooted(output))
-                        output = Directory.GetCurrentDirectory() + "\\" + output;
+                        output = Path.Combine(Directory.GetCurrentDirectory(), output);
 
                     if (!Directory.Exists(output))
                         Directory.CreateDirectory(output);
@@ -93,17 +93,17 @@ namespace PdfToImage
                                 // Pages are numbered from zero, so the first image is 0.jpg;
                                 // existing files with the same names in the folder are written
                                 // over.
-                                Conversion.SaveJpeg(output + "\\" + i.ToString() + ".jpg", pdf, null, i, 300);
+                                Conversion.SaveJpeg(Path.Combine(output, i.ToString() + ".jpg"), pdf, i, null, new RenderOptions(Dpi: 300));
                             }
                             else
                             {
-                                Conversion.SavePng(output + "\\" + i.ToString() + ".png", pdf, null, i, 300);
+                                Conversion.SavePng(Path.Combine(output, i.ToString() + ".png"), pdf, i, null, new RenderOptions(Dpi: 300));
                             }
                             Console.CursorLeft = 0;
-                            // Percentage uses i, the count of pages finished before this one, so
-                            // it peaks below 100 (with 4 pages: 0, 25, 50, 75); the final 100% is
+                            // Percentage uses i + 1, the count of pages finished with this one, so
+                            // it reaches 100 on the last page (with 4 pages: 25, 50, 75, 100); the final 100% is
                             // written after the loop.
-                            Console.Write("завершено " + (i * 100) / pagecount + "% ");
+                            Console.Write("завершено " + ((i + 1) * 100) / pagecount + "% ");
                         }
                     }
 
