@@ -36,8 +36,10 @@ namespace PdfToImage
                     foreach (var arg in args)
                     {
                         // Each value is taken as all the text after the first '=', so a path
-                        // may contain '='; an option given with no '=' throws
+                        // may contain '='; an option given with no '=' is passed over, since it has no value
                         // on index 1.
+                        if (!arg.Contains('='))
+                            continue;
                         switch (arg.Split('=')[0])
                         {
                             case "-input":

@@ -83,7 +83,7 @@ namespace PdfToImage.Tests
         public void TakesValueAfterFirstEquals()
         {
             WritePdf("a=b.pdf");
-            Run("-input=a=b.pdf", "-output=x=y");
+            Run("-input=a=b.pdf", "-output=x=y", "-format");
             AssertImages("x=y", ".jpg");
         }
     }
